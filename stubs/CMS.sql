@@ -1,0 +1,27 @@
+-- Stand-in for the CMS host's database: the CMS tables that the stand-in reads.
+CREATE TABLE CMS_Site (
+    SiteID INT AUTO_INCREMENT PRIMARY KEY,
+    SiteName NVARCHAR(100) NOT NULL,
+    SiteDisplayName NVARCHAR(200) NOT NULL,
+    SiteDomainName NVARCHAR(200) NOT NULL
+);
+
+CREATE TABLE CMS_User (
+    UserID INT AUTO_INCREMENT PRIMARY KEY,
+    UserName NVARCHAR(100) NOT NULL UNIQUE,
+    UserPrivilegeLevel INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE CMS_Role (
+    RoleID INT AUTO_INCREMENT PRIMARY KEY,
+    RoleName NVARCHAR(100) NOT NULL,
+    RoleDisplayName NVARCHAR(200) NOT NULL,
+    SiteID INT NULL REFERENCES CMS_Site (SiteID),
+    RoleGroupID INT NULL
+);
+
+CREATE TABLE CMS_UserRole (
+    UserID INT NOT NULL REFERENCES CMS_User (UserID),
+    RoleID INT NOT NULL REFERENCES CMS_Role (RoleID),
+    PRIMARY KEY (UserID, RoleID)
+);
