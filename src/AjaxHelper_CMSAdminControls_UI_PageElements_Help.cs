@@ -1,0 +1,6 @@
+/// <summary>
+/// Ajax Helper class for the control: CMSAdminControls/UI/PageElements/Help.ascx
+/// </summary>
+public class AjaxHelper_CMSAdminControls_UI_PageElements_Help : CMS.UIControls.HelpControl
+{
+}
