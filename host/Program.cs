@@ -55,9 +55,7 @@ public class Program
     }
 }
 
-/// <summary>
-/// Lives in the ASP.NET application's domain and hands it one request at a time.
-/// </summary>
+// Lives in the ASP.NET application's domain and hands it one request at a time.
 public class Host : MarshalByRefObject
 {
     public byte[] Process(string verb, string path, string query, string[][] headers, byte[] body, out int status, out string[][] responseHeaders)

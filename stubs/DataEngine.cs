@@ -16,9 +16,7 @@ using Newtonsoft.Json.Linq;
 
 namespace CMS.DataEngine
 {
-    /// <summary>
-    /// An object stored as one row of its type's table: its column values by name.
-    /// </summary>
+    // An object stored as one row of its type's table: its column values by name.
     public abstract class BaseInfo
     {
         private readonly Dictionary<string, object> mValues = new Dictionary<string, object>();
@@ -55,9 +53,7 @@ namespace CMS.DataEngine
             }
         }
 
-        /// <summary>
-        /// Stores the object as a new row and takes the row's new ID.
-        /// </summary>
+        // Stores the object as a new row and takes the row's new ID.
         public void Insert()
         {
             var columns = mValues.Keys.Where(c => c != IDColumn).ToList();
@@ -86,9 +82,7 @@ namespace CMS.DataEngine
             return JObject.FromObject(mValues);
         }
 
-        /// <summary>
-        /// The object as the JSON object {"name": {column: value, ...}}.
-        /// </summary>
+        // The object as the JSON object {"name": {column: value, ...}}.
         public string ToJSON(string name, bool indented)
         {
             return new JObject(new JProperty(name, ToJObject())).ToString(indented ? Formatting.Indented : Formatting.None);
@@ -109,9 +103,7 @@ namespace CMS.DataEngine
 
     public static class InfoObjectCollectionExtensions
     {
-        /// <summary>
-        /// The info objects as the JSON fragment "name": [{...}, ...].
-        /// </summary>
+        // The info objects as the JSON fragment "name": [{...}, ...].
         public static string ToJSON(this IEnumerable<object> items, string name, bool indented)
         {
             var array = new JArray(items.Cast<BaseInfo>().Select(i => i.ToJObject()));
@@ -129,9 +121,7 @@ namespace CMS.DataEngine
         public InfoObjectCollection<T> Items { get; private set; }
     }
 
-    /// <summary>
-    /// Query for the info objects of one type, run on the database when its result is first read.
-    /// </summary>
+    // Query for the info objects of one type, run on the database when its result is first read.
     public class ObjectQuery<T> : IEnumerable<T> where T : BaseInfo, new()
     {
         private readonly List<string> mConditions = new List<string>();
@@ -202,9 +192,11 @@ namespace CMS.DataEngine
 
     public static class ConnectionHelper
     {
+        private static readonly string mConnectionString = ConfigurationManager.ConnectionStrings["CMSConnectionString"].ConnectionString;
+
         public static GeneralConnection GetConnection()
         {
-            return new GeneralConnection(ConfigurationManager.ConnectionStrings["CMSConnectionString"].ConnectionString);
+            return new GeneralConnection(mConnectionString);
         }
     }
 
@@ -243,9 +235,7 @@ namespace CMS.DataEngine
 
     public enum QueryScopeEnum
     {
-        /// <summary>
-        /// Reading data: one SELECT statement.
-        /// </summary>
+        // Reading data: one SELECT statement.
         Data
     }
 
@@ -254,10 +244,8 @@ namespace CMS.DataEngine
         private static readonly Regex mLiteralsAndComments = new Regex(@"'(?:[^']|'')*'|--[^\n]*|#[^\n]*|/\*.*?\*/", RegexOptions.Singleline);
         private static readonly Regex mChanges = new Regex(@"\b(INSERT|UPDATE|DELETE|REPLACE|MERGE|INTO|CREATE|ALTER|DROP|TRUNCATE|RENAME|GRANT|REVOKE|CALL|EXEC|EXECUTE|SET|LOCK)\b", RegexOptions.IgnoreCase);
 
-        /// <summary>
-        /// Passes a query that stays in the scope: in the data scope one SELECT statement, which
-        /// changes neither data nor schema.
-        /// </summary>
+        // Passes a query that stays in the scope: in the data scope one SELECT statement, which changes
+        // neither data nor schema.
         public static bool CheckQuery(string query, QueryScopeEnum scope)
         {
             string code = mLiteralsAndComments.Replace(query, " ").Trim().TrimEnd(';');

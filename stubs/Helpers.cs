@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
@@ -50,10 +49,8 @@ namespace CMS.Helpers
 
         private static readonly Dictionary<string, Entry> mEntries = new Dictionary<string, Entry>();
 
-        /// <summary>
-        /// Gives the cached value of the settings' key, or loads it and keeps it for the settings'
-        /// minutes, until a key of the dependency that the load method set is touched.
-        /// </summary>
+        // Gives the cached value of the settings' key, or loads it and keeps it for the settings'
+        // minutes, until a key of the dependency that the load method set is touched.
         public static T Cache<T>(Func<CacheSettings, T> loadMethod, CacheSettings settings)
         {
             Entry entry;
@@ -86,9 +83,7 @@ namespace CMS.Helpers
             return new CMSCacheDependency(keys);
         }
 
-        /// <summary>
-        /// Drops every cached value that depends on one of the keys.
-        /// </summary>
+        // Drops every cached value that depends on one of the keys.
         public static void TouchKeys(params string[] keys)
         {
             var touched = keys.Select(k => k.ToLowerInvariant()).ToList();
@@ -111,11 +106,6 @@ namespace CMS.Helpers
 
         public static bool DataSourceIsEmpty(object source)
         {
-            var ds = source as DataSet;
-            if (ds != null)
-            {
-                return !ds.Tables.Cast<DataTable>().Any(t => t.Rows.Count > 0);
-            }
             var items = source as IEnumerable;
             return items == null || !items.Cast<object>().Any();
         }

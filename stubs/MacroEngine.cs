@@ -33,9 +33,7 @@ namespace CMS.MacroEngine
         internal static readonly Regex SecurityParams = new Regex(@"\|\(user\)(?<user>[^|%]*)(\|\(hash\)(?<hash>[^|%]*))?");
         private static readonly Regex mMacros = new Regex(@"\{%(?<expression>.*?)%\}", RegexOptions.Singleline);
 
-        /// <summary>
-        /// The macro without its security parameters; the user name that signed it, or null.
-        /// </summary>
+        // The macro without its security parameters; the user name that signed it, or null.
         public static string RemoveMacroSecurityParams(string macro, out string userName)
         {
             Match match = SecurityParams.Match(macro);
@@ -43,9 +41,7 @@ namespace CMS.MacroEngine
             return SecurityParams.Replace(macro, "");
         }
 
-        /// <summary>
-        /// Signs every macro in the data set's text values anew, by the given user.
-        /// </summary>
+        // Signs every macro in the data set's text values anew, by the given user.
         public static void RefreshSecurityParameters(DataSet data, string userName)
         {
             foreach (DataTable table in data.Tables)
@@ -90,9 +86,7 @@ namespace CMS.MacroEngine
 
     public class MacroResolver
     {
-        /// <summary>
-        /// Evaluates an expression whose signature is valid and whose signing user exists.
-        /// </summary>
+        // Evaluates an expression whose signature is valid and whose signing user exists.
         public EvaluationResult ResolveMacroExpression(string expression, bool keepObjectsAsResult, bool raiseErrors)
         {
             string userName;

@@ -23,9 +23,7 @@ namespace CMS.Membership
             return ValidationHelper.GetInteger(GetValue("UserPrivilegeLevel"), 0) >= (int)level;
         }
 
-        /// <summary>
-        /// The IDs of the user's roles, comma-separated: global roles and/or those of the named site.
-        /// </summary>
+        // The IDs of the user's roles, comma-separated: global roles and/or those of the named site.
         public string GetRoleIdList(bool includeGlobalRoles, bool includeSiteRoles, string siteName)
         {
             const string sql = "SELECT r.RoleID FROM CMS_UserRole ur JOIN CMS_Role r ON r.RoleID = ur.RoleID LEFT JOIN CMS_Site s ON s.SiteID = r.SiteID"
@@ -49,10 +47,8 @@ namespace CMS.Membership
 
     public static class MembershipContext
     {
-        /// <summary>
-        /// The user named by the request's CMSUser cookie, else by the CMSDefaultUser setting; with no
-        /// request or an unknown name, a public user without privilege.
-        /// </summary>
+        // The user named by the request's CMSUser cookie, else by the CMSDefaultUser setting; with no
+        // request or an unknown name, a public user without privilege.
         public static CurrentUserInfo AuthenticatedUser
         {
             get
@@ -81,9 +77,7 @@ namespace CMS.SiteProvider
 
     public static class SiteContext
     {
-        /// <summary>
-        /// The site whose domain is the request's host name.
-        /// </summary>
+        // The site whose domain is the request's host name.
         public static SiteInfo CurrentSite
         {
             get

@@ -26,9 +26,7 @@ namespace CMS.UIControls
             get { return mCurrentMaster; }
         }
 
-        /// <summary>
-        /// Ends the response with status 403 and the message.
-        /// </summary>
+        // Ends the response with status 403 and the message.
         public static void RedirectToAccessDenied(string message)
         {
             HttpResponse response = HttpContext.Current.Response;
@@ -85,9 +83,7 @@ namespace CMS.UIControls
     {
     }
 
-    /// <summary>
-    /// Renders its items into the container that the subclass's markup gives.
-    /// </summary>
+    // Renders its items into the container that the subclass's markup gives.
     public abstract class Breadcrumbs : UserControl
     {
         private readonly List<BreadcrumbItem> mItems = new List<BreadcrumbItem>();
@@ -139,9 +135,7 @@ namespace CMS.FormEngine.Web.UI
 
 namespace CMS.Core
 {
-    /// <summary>
-    /// The event log: the host's console (standard error).
-    /// </summary>
+    // The event log: the host's console (standard error).
     public static class EventLogProvider
     {
         public static void LogException(string source, string eventCode, Exception ex, string additionalMessage)
