@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web;
 
 using CMS.Base;
@@ -118,7 +119,7 @@ public class AjaxHandlerService
         return SqlSecurityHelper.CheckQuery(query, QueryScopeEnum.Data);
     }
 
-    private string GetSQLQueryResult(string query)
+    private string GetSQLQueryResult(string query, Dictionary<string, object> parameters)
     {
         try
         {
@@ -129,7 +130,7 @@ public class AjaxHandlerService
                 return JsonConvert.SerializeObject(new { success = false, error = "SQL query not executed- may contain malicious code.", });
             }
 
-            QueryParameters qp = new QueryParameters(query, null);
+            QueryParameters qp = new QueryParameters(query, parameters);
             var ds = ConnectionHelper.GetConnection().ExecuteQuery(qp);
 
             // Reset table name to make serialized output consistent
@@ -163,7 +164,7 @@ public class AjaxHandlerService
         }
     }
 
-    private string GetMacroQueryResult(string macro)
+    private string GetMacroQueryResult(string macro, Dictionary<string, object> parameters)
     {
         // Pass the raw macro expression through macro security resolver
         string signingUser;
@@ -181,8 +182,13 @@ public class AjaxHandlerService
         // Remove macro {% %} braces
         macro = MacroProcessor.RemoveDataMacroBrackets(macro);
 
-        // Evaluate the macro expression
-        EvaluationResult result = MacroContext.GlobalResolver.ResolveMacroExpression(macro, true, false);
+        // Evaluate the macro expression, with the request values as named data
+        MacroResolver resolver = MacroContext.GlobalResolver.CreateChild();
+        foreach (var pair in parameters)
+        {
+            resolver.SetNamedSourceData(pair.Key, pair.Value);
+        }
+        EvaluationResult result = resolver.ResolveMacroExpression(macro, true, false);
        
         if (result == null || result.Result == null)
         {
@@ -270,7 +276,7 @@ public class AjaxHandlerService
             NameValueCollection qs = HttpContext.Current.Request.QueryString;
             foreach (var key in qs.AllKeys)
             {
-                if (key != null && qs[key] != null)
+                if (key != null && qs[key] != null && !res.ContainsKey(key))
                 {
                     res.Add(key, qs[key]);
                 }
@@ -288,15 +294,18 @@ public class AjaxHandlerService
         // Get wildcards from url, e.g. a url path such as api/users/{id} yields the id property which must be substituted in ah source
         Dictionary<string, string> wildcards = GetWildcardsFromURL(urlpath, mAjaxHandlerInfo.AjaxHandlerUrlPath);
 
-        // If there are wildcards in url path, there must be matching placeholders in the ahi source
+        // If there are wildcards in url path, there must be matching placeholders in the ahi source;
+        // a placeholder (or a quoted literal of it) becomes a query parameter or the macro's named data
+        var parameters = new Dictionary<string, object>();
         if (wildcards != null)
         {
             foreach (var pair in wildcards)
             {
                 if (datasrcRaw.Contains(string.Format("##{0}##", pair.Key)))
                 {
-                    string value = (mAjaxHandlerInfo.AjaxHandlerType == "SQL") ? SqlHelper.EscapeQuotes(pair.Value) : pair.Value;
-                    datasrcRaw = datasrcRaw.Replace(string.Format("##{0}##", pair.Key), value);
+                    string name = (mAjaxHandlerInfo.AjaxHandlerType == "SQL") ? "@" + pair.Key : pair.Key;
+                    datasrcRaw = Regex.Replace(datasrcRaw, string.Format("N?'##{0}##'|##{0}##", Regex.Escape(pair.Key)), name);
+                    parameters.Add(pair.Key, pair.Value);
                 }
                 else
                 { 
@@ -309,10 +318,10 @@ public class AjaxHandlerService
         switch (mAjaxHandlerInfo.AjaxHandlerType)
         {
             case "SQL" :
-                result = GetSQLQueryResult(datasrcRaw);
+                result = GetSQLQueryResult(datasrcRaw, parameters);
                 break;
             case "Macro" :
-                result = GetMacroQueryResult(datasrcRaw);
+                result = GetMacroQueryResult(datasrcRaw, parameters);
                 break;
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the CMS host: CMS.MacroEngine. A macro {% expression|(user)NAME|(hash)H %} is a dotted
-// path from CurrentUser, CurrentSite or GlobalObjects.Users|Roles|Sites, then column names; it is
-// signed by NAME with H, a hash of the expression and the user name.
+// path from CurrentUser, CurrentSite, GlobalObjects.Users|Roles|Sites or a named value, then column
+// names; it is signed by NAME with H, a hash of the expression and the user name.
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Security.Cryptography;
 using System.Text;
@@ -86,6 +87,19 @@ namespace CMS.MacroEngine
 
     public class MacroResolver
     {
+        private readonly Dictionary<string, object> mNamedData = new Dictionary<string, object>();
+
+        // The global resolver holds no named data, so a child starts empty
+        public MacroResolver CreateChild()
+        {
+            return new MacroResolver();
+        }
+
+        public void SetNamedSourceData(string name, object value)
+        {
+            mNamedData[name] = value;
+        }
+
         // Evaluates an expression whose signature is valid and whose signing user exists.
         public EvaluationResult ResolveMacroExpression(string expression, bool keepObjectsAsResult, bool raiseErrors)
         {
@@ -104,9 +118,10 @@ namespace CMS.MacroEngine
             return result;
         }
 
-        private static object Evaluate(string[] names)
+        private object Evaluate(string[] names)
         {
-            object current = null;
+            object current;
+            mNamedData.TryGetValue(names[0].Trim(), out current);
             int next = 1;
             switch (names[0].Trim())
             {

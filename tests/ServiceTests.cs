@@ -52,6 +52,8 @@ public class ServiceTests
         var quoted = Run(count, "api/count/O'Brien");
         Assert.True((bool)quoted["Success"]);
         Assert.Equal(0, (int)quoted["Data"]);
+        var bare = NewHandler("SQL", "api/id/{name}", "SELECT UserID FROM CMS_User WHERE UserName = ##name##");
+        Assert.Equal(2, (int)Run(bare, "api/id/editor")["Data"]);
 
         var table = Run(NewHandler("SQL", "api/users", "SELECT UserID, UserName FROM CMS_User ORDER BY UserID"));
         Assert.False((bool)table["IsScalar"]);
@@ -105,6 +107,8 @@ public class ServiceTests
         var name = Run(NewHandler("Macro", "api/me", "{% CurrentUser.UserName |(user)administrator %}"));
         Assert.Equal("editor", (string)name["Data"]);
         Assert.True((bool)name["IsScalar"]);
+        var echo = NewHandler("Macro", "api/echo/{name}", "{% ##name## |(user)administrator %}");
+        Assert.Equal("editor", (string)Run(echo, "api/echo/editor")["Data"]);
     }
 
     [Fact]
