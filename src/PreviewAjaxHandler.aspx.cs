@@ -197,7 +197,7 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
         foreach (var p in obj)
         {
             // p is each object inside startingJObject
-            parent.Text = p.Key.ToString();
+            parent.Text = HTMLHelper.HTMLEncode(p.Key.ToString());
 
             TreeNode child = MakeDisabledNode(p.Key.ToString());
             if (p.Value.Type == JTokenType.Object)
@@ -226,7 +226,7 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
                         JObject iteminner = (JObject)item;
                         itemchild = Json2Tree(iteminner);
 
-                        itemchild.Text = p.Key.ToString() + "[" + iteration + "]";
+                        itemchild.Text = HTMLHelper.HTMLEncode(p.Key.ToString()) + "[" + iteration + "]";
                         child.SelectAction = TreeNodeSelectAction.None;
                         child.ChildNodes.Add(itemchild);
                     }
@@ -241,7 +241,7 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
                         itemchild.SelectAction = TreeNodeSelectAction.None;
                         foreach (var innerchild in item)
                         {
-                            itemchild.Text = p.Key.ToString() + "[" + iteration + "]";
+                            itemchild.Text = HTMLHelper.HTMLEncode(p.Key.ToString()) + "[" + iteration + "]";
                             itemchild.ChildNodes.Add(MakeDisabledNode(innerchild.ToString()));
                         }
                         child.ChildNodes.Add(itemchild);
@@ -264,7 +264,7 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
 
     private TreeNode MakeDisabledNode(string text)
     {
-        TreeNode node = new TreeNode(text);
+        TreeNode node = new TreeNode(HTMLHelper.HTMLEncode(text));
         node.SelectAction = TreeNodeSelectAction.None;
 
         return node;
@@ -277,12 +277,14 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
     {
         int quoteCount = 0;
         int indentation = 0;
+        bool escaped = false;
         var result =
             (from ch in json
-             let quotes = ch == '"' ? quoteCount++ : quoteCount
+             let quotes = ch == '"' && !escaped ? quoteCount++ : quoteCount
+             let escapes = escaped = ch == '\\' && !escaped
              let lineBreak = ch == ',' && quotes % 2 == 0 ? ch + System.Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, indentation)) : null
-             let openChar = ch == '{' || ch == '[' ? ch + System.Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, ++indentation)) : ch.ToString()
-             let closeChar = ch == '}' || ch == ']' ? System.Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, --indentation)) + ch : ch.ToString()
+             let openChar = (ch == '{' || ch == '[') && quotes % 2 == 0 ? ch + System.Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, ++indentation)) : ch.ToString()
+             let closeChar = (ch == '}' || ch == ']') && quotes % 2 == 0 ? System.Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, --indentation)) + ch : ch.ToString()
              select lineBreak == null
                 ? openChar.Length > 1
                     ? openChar

@@ -62,12 +62,14 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandlerDialog :
     {
         int quoteCount = 0;
         int indentation = 0;
+        bool escaped = false;
         var result =
             (from ch in json
-             let quotes = ch == '"' ? quoteCount++ : quoteCount
+             let quotes = ch == '"' && !escaped ? quoteCount++ : quoteCount
+             let escapes = escaped = ch == '\\' && !escaped
              let lineBreak = ch == ',' && quotes % 2 == 0 ? ch + System.Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, indentation)) : null
-             let openChar = ch == '{' || ch == '[' ? ch + System.Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, ++indentation)) : ch.ToString()
-             let closeChar = ch == '}' || ch == ']' ? System.Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, --indentation)) + ch : ch.ToString()
+             let openChar = (ch == '{' || ch == '[') && quotes % 2 == 0 ? ch + System.Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, ++indentation)) : ch.ToString()
+             let closeChar = (ch == '}' || ch == ']') && quotes % 2 == 0 ? System.Environment.NewLine + String.Concat(Enumerable.Repeat(INDENT_STRING, --indentation)) + ch : ch.ToString()
              select lineBreak == null
                 ? openChar.Length > 1
                     ? openChar

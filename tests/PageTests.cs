@@ -30,8 +30,9 @@ public sealed class HostFixture : IDisposable
         mAddress = mHost.StandardOutput.ReadLine().Replace("Listening on ", "");
     }
 
-    // GETs the page, or with a previous answer POSTs its hidden fields and the given name/value pairs.
-    public Tuple<HttpStatusCode, string> Open(string url, string user = null, string form = null, params string[] fields)
+    // GETs the page, or with a previous answer POSTs its hidden fields and the given name/value pairs;
+    // answers the status, the decoded page and the page as sent.
+    public Tuple<HttpStatusCode, string, string> Open(string url, string user = null, string form = null, params string[] fields)
     {
         var request = new HttpRequestMessage((form == null) ? HttpMethod.Get : HttpMethod.Post, mAddress + url);
         if (user != null)
@@ -49,7 +50,8 @@ public sealed class HostFixture : IDisposable
             request.Content = new FormUrlEncodedContent(values);
         }
         HttpResponseMessage response = mClient.SendAsync(request).Result;
-        return Tuple.Create(response.StatusCode, WebUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result));
+        string page = response.Content.ReadAsStringAsync().Result;
+        return Tuple.Create(response.StatusCode, WebUtility.HtmlDecode(page), page);
     }
 
     public void Dispose()
@@ -110,6 +112,10 @@ public class PageTests : IClassFixture<HostFixture>
         Assert.Contains("\"UserName\":\"editor\"", result);
         Assert.Contains("Missing value for parameter 'name.'", mHost.Open(url, null, page, "inputforvar_name", "", "btnRun", "Run").Item2);
         Assert.Contains("Couldn't find handler with ID 999", mHost.Open("PreviewAjaxHandler.aspx?objectid=999").Item2);
+
+        // Keys in the tree are text
+        var markup = ServiceTests.NewHandler("SQL", "api/markup", "SELECT UserName, UserID<2 FROM CMS_User");
+        Assert.Contains("UserID&lt;2 - <i>", mHost.Open("PreviewAjaxHandler.aspx?objectid=" + markup.AjaxHandlerID).Item3);
     }
 
     [Fact]
