@@ -25,9 +25,9 @@ public class AjaxHandlerService
     private AjaxHelper.AjaxHandlerRolePermissionInfo mAjaxHandlerRolePermission;
 
     /// <summary>
-    /// Abstract Ajax Handler constructor
+    /// Ajax handler service constructor
     /// </summary>
-    /// <param name="ahi">Ajax handler infato instance</param>
+    /// <param name="ahi">Ajax handler info instance</param>
     public AjaxHandlerService(AjaxHelper.AjaxHandlerInfo ahi)
     {
         mAjaxHandlerInfo = ahi;
@@ -139,7 +139,7 @@ public class AjaxHandlerService
             object resulttable;
             if (ds.Tables[0].Rows.Count == 1 && ds.Tables[0].Columns.Count == 1)
             {
-                // If scaler result, return it in appropriate datatype with scalar flag on
+                // If scalar result, return it in appropriate datatype with scalar flag on
                 scalar = true;
                 resulttable = ds.Tables[0].Rows[0][0];
             }

@@ -35,7 +35,7 @@ public partial class CMSModules_AjaxHelper_AjaxHandler_Security : CMSPage
     int siteId = 0;
 
     #endregion
-    #region properites
+    #region fields
     /// 
     /// Cached role permission info
     /// 

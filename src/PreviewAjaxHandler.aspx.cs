@@ -13,7 +13,7 @@ using CMS.UIControls;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
-/// Summary description for Admin_AjaxHandler_Preview
+/// Previews an Ajax handler's result, asking for values of its wildcards first
 /// </summary>
 public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPage
 {
@@ -84,7 +84,7 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
             }
         }
 
-        // Execute the Abstract Ajax Handler
+        // Run the handler
         string result = new AjaxHandlerService(mAjaxHandler).GetResponse(urlpath);
 
         // Reloading page, so clear already added treeview
@@ -196,7 +196,7 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
 
         foreach (var p in obj)
         {
-            // p is each object inside startingJObject
+            // p is each property of obj
             parent.Text = HTMLHelper.HTMLEncode(p.Key.ToString());
 
             TreeNode child = MakeDisabledNode(p.Key.ToString());
@@ -210,8 +210,8 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
             }
             else if (p.Value.Type == JTokenType.Array)
             {
-                // Iterate throug JArray contents individually, representing them in the tree
-                // Array element names will be single element name followed byn the index in square brackets
+                // Iterate through JArray contents individually, representing them in the tree
+                // Array element names will be single element name followed by the index in square brackets
                 int iteration = -1;
                 foreach (var item in p.Value)
                 {

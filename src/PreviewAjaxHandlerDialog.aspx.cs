@@ -9,7 +9,7 @@ using CMS.UIControls;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
-/// Summary description for Admin_AjaxHandler_Dialog
+/// Shows an Ajax handler's result in a dialog
 /// </summary>
 public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandlerDialog : CMSModalPage
 {
@@ -34,10 +34,10 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandlerDialog :
             var ah = AjaxHelper.AjaxHandlerInfoProvider.GetAjaxHandlerInfo(handlerId);
             if (!DataHelper.IsEmpty(ah))
             {
-                // Home dialog title with handler name
+                // Dialog title with handler name
                 this.PageTitle.TitleText = string.Format("'{0}' preview", ah.AjaxHandlerName);
 
-                // Execute the Abstract Ajax Handler
+                // Run the handler
                 output = new AjaxHandlerService(ah).GetResponse(null);
                 output = FormatJson(output);
             }
