@@ -168,7 +168,7 @@ public class AjaxHandlerService
     {
         // Pass the raw macro expression through macro security resolver
         string signingUser;
-        MacroSecurityProcessor.RemoveMacroSecurityParams(macro.Clone().ToString(), out signingUser);
+        MacroSecurityProcessor.RemoveMacroSecurityParams(macro, out signingUser);
         DataSet ds = new DataSet();
         DataTable dt = new DataTable();
         dt.Columns.Add("macro", typeof(string));
@@ -263,8 +263,7 @@ public class AjaxHandlerService
             if (partsAhi[i].StartsWith("{"))
             {
                 // Found wildcard, remove braces
-                string variable = partsAhi[i];
-                variable = variable.TrimStart('{').TrimEnd('}').Trim();
+                string variable = partsAhi[i].TrimStart('{').TrimEnd('}').Trim();
 
                 res.Add(variable, partsRequested[i]);
             }

@@ -46,8 +46,7 @@ public partial class CMSModules_AjaxHelper_AjaxHandler_Security : CMSPage
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        UserInfo ui = CurrentUser;
-        if (!ui.CheckPrivilegeLevel(UserPrivilegeLevelEnum.GlobalAdmin))
+        if (!CurrentUser.CheckPrivilegeLevel(UserPrivilegeLevelEnum.GlobalAdmin))
         {
             CMSPage.RedirectToAccessDenied("You must be a global administrator to access this resource.");
         }
@@ -121,7 +120,7 @@ public partial class CMSModules_AjaxHelper_AjaxHandler_Security : CMSPage
             // overwritten; the roles panel shows only when the handler is not public.
             if (!IsPostBack)
             {
-                rblPublic.SelectedValue = ((mHandlerSecurity.AjaxHandlerIsPublic) ? "true" : "false");
+                rblPublic.SelectedValue = mHandlerSecurity.AjaxHandlerIsPublic ? "true" : "false";
             }
             pnlRoles.Visible = !bool.Parse(rblPublic.SelectedValue);
             if (mHandlerSecurity.AjaxHandlerAllowedRoles != "" && !IsPostBack)

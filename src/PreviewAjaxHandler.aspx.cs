@@ -122,8 +122,7 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
             if (parts[i].StartsWith("{"))
             {
                 // `part` contains wildcard, e.g. {id}
-                string variable = parts[i];
-                variable = variable.TrimStart('{').TrimEnd('}').Trim();
+                string variable = parts[i].TrimStart('{').TrimEnd('}').Trim();
 
                 mHandlerVariables.Add(variable, null);
 
@@ -180,7 +179,7 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
         foreach (var variable in variableKeys)
         {
             // Find textbox of the matching name
-            var tb = (pnlParameters.FindControl(INPUT_PREFIX + variable.Key) as TextBox);
+            var tb = pnlParameters.FindControl(INPUT_PREFIX + variable.Key) as TextBox;
             if(tb != null)
             {
                 mHandlerVariables[variable.Key] = tb.Text;
@@ -197,13 +196,12 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
         foreach (var p in obj)
         {
             // p is each property of obj
-            parent.Text = HTMLHelper.HTMLEncode(p.Key.ToString());
+            parent.Text = HTMLHelper.HTMLEncode(p.Key);
 
-            TreeNode child = MakeDisabledNode(p.Key.ToString());
+            TreeNode child = MakeDisabledNode(p.Key);
             if (p.Value.Type == JTokenType.Object)
             {
-                JObject j = (JObject)p.Value;
-                child = Json2Tree(j);
+                child = Json2Tree((JObject)p.Value);
 
                 child.SelectAction = TreeNodeSelectAction.None;
                 parent.ChildNodes.Add(child);
@@ -217,16 +215,13 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
                 {
                     if (item.Type == JTokenType.Object)
                     {
-                        var itemchild = new TreeNode();
-
                         // Iterate through each element
                         iteration++;
 
                         // Make node for representing child object
-                        JObject iteminner = (JObject)item;
-                        itemchild = Json2Tree(iteminner);
+                        var itemchild = Json2Tree((JObject)item);
 
-                        itemchild.Text = HTMLHelper.HTMLEncode(p.Key.ToString()) + "[" + iteration + "]";
+                        itemchild.Text = HTMLHelper.HTMLEncode(p.Key) + "[" + iteration + "]";
                         child.SelectAction = TreeNodeSelectAction.None;
                         child.ChildNodes.Add(itemchild);
                     }
@@ -241,7 +236,7 @@ public partial class CMSModules_Membership_AjaxHelper_PreviewAjaxHandler : CMSPa
                         itemchild.SelectAction = TreeNodeSelectAction.None;
                         foreach (var innerchild in item)
                         {
-                            itemchild.Text = HTMLHelper.HTMLEncode(p.Key.ToString()) + "[" + iteration + "]";
+                            itemchild.Text = HTMLHelper.HTMLEncode(p.Key) + "[" + iteration + "]";
                             itemchild.ChildNodes.Add(MakeDisabledNode(innerchild.ToString()));
                         }
                         child.ChildNodes.Add(itemchild);
