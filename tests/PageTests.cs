@@ -60,7 +60,7 @@ public sealed class HostFixture : IDisposable
     }
 }
 
-// J1-J5 through the host, as the seeded administrator unless a user is named.
+// The pages and the listing through the host, as the seeded administrator unless a user is named.
 public class PageTests : IClassFixture<HostFixture>
 {
     private readonly HostFixture mHost;

@@ -10,7 +10,7 @@ using CMS.Membership;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// J6-J8: AjaxHandlerService on handlers stored through the module's info classes.
+// AjaxHandlerService on handlers stored through the module's info classes.
 public class ServiceTests
 {
     // The connection string first: outside a hosted application, Mono's System.Web reads no
